@@ -2200,9 +2200,9 @@ namespace Blockhead
 
                     if (game_lost == true)
                     {
-                        // The first detection only arms game_check_lost. The game ends the next
-                        // time the condition holds, which gives a last landing or match one chance
-                        // to resolve.
+                        // The first detection only arms game_check_lost. The game ends if the
+                        // condition still holds at the next check, which gives a last landing or
+                        // match one chance to resolve.
                         if (game_check_lost == false)
                         {
                             game_check_lost = true;
@@ -2222,6 +2222,11 @@ namespace Blockhead
                             return;
                         }
 
+                    }
+                    else
+                    {
+                        // The loss needs the condition on two checks in a row.
+                        game_check_lost = false;
                     }
                 }
             }
@@ -3018,6 +3023,8 @@ namespace Blockhead
                         newsong = true;
                         sound_click = true;
                         clicked_new = true;
+                        // A resume cleared newgame, so it is set again for a fresh round.
+                        newgame = true;
                     }
                     else if (mouse_over(menu_instruct.v, menu_instruct_sprite) == true)
                     {
@@ -3088,6 +3095,12 @@ namespace Blockhead
                         else if (option_music == false)
                         {
                             option_music = true;
+                            // Music_Control leaves a paused track paused, so that the Up key's
+                            // pause holds; switching the music back on resumes it here.
+                            if (cue_bg != null)
+                            {
+                                cue_bg.Resume();
+                            }
                         }
                         sound_click = true;
                     }
@@ -3588,10 +3601,6 @@ namespace Blockhead
                                 cue_bg.Resume();
                             }
                         }                            
-                    }
-                    else if (cue_bg.IsPaused == true)
-                    {
-                        cue_bg.Resume();
                     }
                 }
             }
