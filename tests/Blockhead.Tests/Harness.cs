@@ -27,6 +27,11 @@ namespace Blockhead.Tests
         /// <summary>Names of the cues that started, in order, seen in the audio engine.</summary>
         public List<string> cues = new List<string>();
         HashSet<Cue> seen = new HashSet<Cue>();
+        /// <summary>Every GameState the game has been in, in order.</summary>
+        public List<int> states = new List<int>();
+
+        /// <summary>A blockhead.cfg of someone who has played before, with the defaults.</summary>
+        public const string played = "True\nTrue\n4\n3\nTrue\nTrue\n";
 
         public Harness(string config = null)
         {
@@ -37,6 +42,10 @@ namespace Blockhead.Tests
             {
                 File.WriteAllText("blockhead.cfg", config);
             }
+            // Disposing the previous test's game shut the audio down; start it again.
+            FieldInfo audio = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+            audio.SetValue(null, Enum.ToObject(audio.FieldType, 0));
+            SoundEffect.Initialize();
             game = new Game1();
             game.rnd = new Random(1);
             game.RunOneFrame();
@@ -45,9 +54,16 @@ namespace Blockhead.Tests
 
         public void step(int frames = 1)
         {
+            object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", all).GetValue(game);
             for (int i = 0; i < frames; i++)
             {
+                // As the platform's run loop does: take the window's events, then one frame.
+                platform.GetType().GetMethod("SdlRunLoop", all).Invoke(platform, null);
                 game.RunOneFrame();
+                if (states.Count == 0 || states[states.Count - 1] != state)
+                {
+                    states.Add(state);
+                }
                 AudioEngine engine = get<AudioEngine>("audioEngine");
                 foreach (Cue c in (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", all).GetValue(engine))
                 {
@@ -131,13 +147,77 @@ namespace Blockhead.Tests
                 step_until(() => state == INSTRUCT1 || state == INSTRUCT2 || state == GAME);
                 if (state != GAME)
                 {
-                    step_until(() => !get<Fade>("fader").running);
+                    faded_in();
                     int before = state;
                     click(10, 10);
                     step_until(() => state != before);
                 }
             }
-            step_until(() => !get<Fade>("fader").running);
+            faded_in();
+        }
+
+        /// <summary>Empties the board's playing cells and frees every block that is not held or
+        /// queued.</summary>
+        public void clear()
+        {
+            for (int y = 0; y < Game1.tiles_y - 1; y++)
+            {
+                for (int x = 1; x < Game1.tiles_x - 1; x++)
+                {
+                    grid[y, x] = '.';
+                    num[y, x] = -1;
+                }
+            }
+            int[] kept = { grabber.block, get<Next_Block>("next1").block, get<Next_Block>("next2").block, get<Next_Block>("next3").block };
+            for (int i = 0; i < Game1.max_blocks; i++)
+            {
+                if (Array.IndexOf(kept, i) < 0)
+                {
+                    blocks[i].status = 0;
+                    blocks[i].goal_block = 0;
+                }
+            }
+        }
+
+        /// <summary>Puts a settled block of a colour in a cell, as New_Game does.</summary>
+        public int place(int row, int col, int color, bool goal = false)
+        {
+            int i = (int)call("newblock", color);
+            blocks[i].gx = col;
+            blocks[i].gy = row;
+            blocks[i].v = new Vector2(40 + col * 40, 120 + row * 40);
+            blocks[i].goal_block = goal ? 1 : 0;
+            grid[row, col] = "ROYGBPMKQ"[color];
+            num[row, col] = i;
+            return i;
+        }
+
+        public void hold(int color)
+        {
+            blocks[grabber.block].color = color;
+        }
+
+        public bool settled()
+        {
+            foreach (Block b in blocks)
+            {
+                if (b.status == 1 && (b.dir != 0 || b.change != 0))
+                {
+                    return false;
+                }
+            }
+            return grabber.status == 1 && grabber.dir == 0;
+        }
+
+        /// <summary>The number of settled blocks on the board.</summary>
+        public int on_board()
+        {
+            int n = 0;
+            foreach (int i in num)
+            {
+                n += i >= 0 ? 1 : 0;
+            }
+            return n;
         }
 
         public void key(Keys k, int frames = 2)
@@ -147,6 +227,13 @@ namespace Blockhead.Tests
             step(frames);
             keys.Remove(k);
             step();
+        }
+
+        public void move_to(string item, string sprite)
+        {
+            Vector2 v = ((Object)get(item)).v;
+            Microsoft.Xna.Framework.Graphics.Texture2D t = (Microsoft.Xna.Framework.Graphics.Texture2D)get(sprite);
+            move_mouse((int)v.X + t.Width / 2, (int)v.Y + t.Height / 2);
         }
 
         public void move_mouse(int x, int y)
@@ -159,18 +246,34 @@ namespace Blockhead.Tests
         public void click(int x, int y)
         {
             move_mouse(x, y);
+            press();
+        }
+
+        void press()
+        {
             xdotool("mousedown 1");
             step();
             xdotool("mouseup 1");
             step();
         }
 
+        /// <summary>Goes from the game to the menu with Esc, as a player pauses.</summary>
+        public void pause()
+        {
+            key(Keys.Escape);
+            to_menu();
+        }
+
+        public void faded_in()
+        {
+            step_until(() => !get<Fade>("fader").running);
+        }
+
         /// <summary>Clicks the middle of a sprite drawn at an Object's position.</summary>
         public void click_item(string item, string sprite)
         {
-            Vector2 v = ((Object)get(item)).v;
-            Microsoft.Xna.Framework.Graphics.Texture2D t = (Microsoft.Xna.Framework.Graphics.Texture2D)get(sprite);
-            click((int)v.X + t.Width / 2, (int)v.Y + t.Height / 2);
+            move_to(item, sprite);
+            press();
         }
 
         static void xdotool(string args)
