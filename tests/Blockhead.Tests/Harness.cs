@@ -168,15 +168,20 @@ namespace Blockhead.Tests
                     num[y, x] = -1;
                 }
             }
-            int[] kept = { grabber.block, get<Next_Block>("next1").block, get<Next_Block>("next2").block, get<Next_Block>("next3").block };
             for (int i = 0; i < Game1.max_blocks; i++)
             {
-                if (Array.IndexOf(kept, i) < 0)
+                if (Array.IndexOf(kept(), i) < 0)
                 {
                     blocks[i].status = 0;
                     blocks[i].goal_block = 0;
                 }
             }
+        }
+
+        /// <summary>The held and the three queued blocks.</summary>
+        int[] kept()
+        {
+            return new[] { grabber.block, get<Next_Block>("next1").block, get<Next_Block>("next2").block, get<Next_Block>("next3").block };
         }
 
         /// <summary>Puts a settled block of a colour in a cell, as New_Game does.</summary>
@@ -197,11 +202,14 @@ namespace Blockhead.Tests
             blocks[grabber.block].color = color;
         }
 
+        /// <summary>True when the claw is still and no block on the board moves, changes or has a
+        /// free cell below it.</summary>
         public bool settled()
         {
-            foreach (Block b in blocks)
+            for (int i = 0; i < Game1.max_blocks; i++)
             {
-                if (b.status == 1 && (b.dir != 0 || b.change != 0))
+                Block b = blocks[i];
+                if (b.status == 1 && Array.IndexOf(kept(), i) < 0 && (b.dir != 0 || b.change != 0 || grid[b.gy + 1, b.gx] == '.'))
                 {
                     return false;
                 }
