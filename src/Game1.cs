@@ -3483,6 +3483,11 @@ namespace Blockhead
                                 // New_Game runs only when entering play fresh, not when resuming.
                                 New_Game(game_time);
                             }
+                            else if (cue_bg != null)
+                            {
+                                // The menu kept the round's track paused until now.
+                                cue_bg.Resume();
+                            }
                         }
                         transition = NONE;
                         fader.reset();
