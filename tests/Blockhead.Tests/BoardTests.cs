@@ -9,6 +9,13 @@ namespace Blockhead.Tests
     {
         const int NONE = 0, DOWN = 2;
 
+        /// <summary>Lets 100 ms of real time pass, so that game time moves on.</summary>
+        static bool wait_a_little(bool done)
+        {
+            System.Threading.Thread.Sleep(100);
+            return done;
+        }
+
         [Fact]
         public void claw_moves_a_column_stops_at_walls_drops_and_fetches_the_next_block()
         {
@@ -271,8 +278,7 @@ namespace Blockhead.Tests
                 h.to_game();
                 Assert.Equal(18, h.game.goal_blocks);
                 Assert.Equal(180, h.get<Timer>("timer").time);
-                System.Threading.Thread.Sleep(1100);
-                h.step();
+                h.step_until(() => wait_a_little(h.get<Timer>("timer").time < 180));
                 Assert.InRange(h.get<Timer>("timer").time, 170, 179);
                 h.blocks[h.num[8, 1]].goal_block = 0;
                 h.step();
@@ -300,8 +306,11 @@ namespace Blockhead.Tests
             {
                 h.to_game();
                 int time = h.get<Timer>("timer").time;
-                System.Threading.Thread.Sleep(1100);
-                h.step();
+                for (int i = 0; i < 25; i++)
+                {
+                    wait_a_little(true);
+                    h.step();
+                }
                 Assert.Equal(time, h.get<Timer>("timer").time);
             }
         }
