@@ -625,7 +625,7 @@ namespace Blockhead
             intro_starting_ratio = 1;
             intro_speed = .001;
             // At a ratio of 1 the splash starts at native size, and Draw grows it by intro_speed
-            // pixels per frame.
+            // of that size per frame.
             intro_width = splash_sprite.Width * intro_starting_ratio;
             intro_height = splash_sprite.Height * intro_starting_ratio;
             
@@ -3717,8 +3717,8 @@ namespace Blockhead
                 }
 
                 
-                intro_width += intro_speed;
-                intro_height += intro_speed;
+                intro_width += splash_sprite.Width * intro_speed;
+                intro_height += splash_sprite.Height * intro_speed;
             }
             else
             {
