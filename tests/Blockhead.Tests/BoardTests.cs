@@ -348,10 +348,9 @@ namespace Blockhead.Tests
             using (Harness h = new Harness(Harness.played))
             {
                 h.to_game();
-                int last = -1;
+                // Takes every free slot.
                 while ((int)h.call("newblock", Game1.R) >= 0)
                 {
-                    last++;
                 }
                 Assert.Equal(-1, (int)h.call("newblock", Game1.Z));
                 h.blocks[7].status = 0;
