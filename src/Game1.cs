@@ -2072,7 +2072,7 @@ namespace Blockhead
                                 block[i].change = NONE;
                                 block[i].frame = 0;
                                 block[i].dir = NONE;
-                                // A destroyed M or K block sets goal_block to -1 rather than 0.
+                                // A destroyed M, K or Q block sets goal_block to -1 rather than 0.
                                 // Both values fail the "== 1" checks in Block_Counter, Check_Win
                                 // and Draw.
                                 block[i].goal_block = -1;
@@ -2081,7 +2081,7 @@ namespace Blockhead
                             }
                         }
 
-                        else if (block[i].color == K)   //Kaboom block
+                        else if (block[i].color == K || block[i].color == Q)   //Kaboom block, or a quack block it blew up
                         {
                             if (block[i].frame < 5)
                             {
@@ -3478,6 +3478,8 @@ namespace Blockhead
                         }
                         else if (transition == GAME)
                         {
+                            // The clock counts on from now, not from before the menu.
+                            timer.last = game_time.TotalGameTime.Seconds;
                             if (newgame)
                             {
                                 // New_Game runs only when entering play fresh, not when resuming.

@@ -121,10 +121,19 @@ namespace Blockhead.Tests
                 int held = h.grabber.block;
                 h.pause();
                 Assert.True(h.game.Game_Active);
+                int time = h.get<Timer>("timer").time;
+                for (int i = 0; i < 30; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    h.step();
+                }
                 h.click_item("menu_resume", "menu_resume_sprite");
                 h.step_until(() => h.state == Harness.GAME);
                 Assert.Equal(board, h.grid);
                 Assert.Equal(held, h.grabber.block);
+                h.step();
+                // The seconds in the menu are not taken off the clock.
+                Assert.InRange(h.get<Timer>("timer").time, time - 1, time);
                 h.pause();
                 h.key(Keys.Escape);
                 h.step_until(() => h.state == Harness.GAME);
