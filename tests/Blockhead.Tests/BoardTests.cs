@@ -275,9 +275,13 @@ namespace Blockhead.Tests
         {
             using (Harness h = new Harness(Harness.played))
             {
-                h.to_game();
+                // Read in the frame that starts the round: the fade in after it may cross a second.
+                h.to_menu();
+                h.click_item("menu_new", "menu_new_sprite");
+                h.step_until(() => h.state == Harness.GAME);
                 Assert.Equal(18, h.game.goal_blocks);
                 Assert.Equal(180, h.get<Timer>("timer").time);
+                h.faded_in();
                 h.step_until(() => wait_a_little(h.get<Timer>("timer").time < 180));
                 Assert.InRange(h.get<Timer>("timer").time, 170, 179);
                 h.blocks[h.num[8, 1]].goal_block = 0;
