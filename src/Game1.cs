@@ -435,7 +435,7 @@ namespace Blockhead
             this.IsFixedTimeStep = true;
             // A fixed step of 33.3 ms gives about 30 updates per second. All per-frame speeds in
             // this class (gravity, grabber speed, fade steps) are tuned for that rate.
-            game_speed = TimeSpan.FromMilliseconds((double)33.3);
+            game_speed = TimeSpan.FromMilliseconds(33.3);
             this.TargetElapsedTime = game_speed;
 
             for (int i = 0; i < Max_Effects; i++)
@@ -1044,7 +1044,7 @@ namespace Blockhead
             // status 1 means the player steers the claw. status 0 means it is away fetching the
             // next block from the conveyor.
             grabber.status = 1;
-            grabber.block = newblock(9);
+            grabber.block = newblock(Z);
 
             frame_frame = 0;
             frame_count = 0;
@@ -1070,9 +1070,9 @@ namespace Blockhead
 
             // Three queue blocks are rolled up front, so the conveyor is full before the first
             // drop.
-            next1.block = newblock(9);
-            next2.block = newblock(9);
-            next3.block = newblock(9);
+            next1.block = newblock(Z);
+            next2.block = newblock(Z);
+            next3.block = newblock(Z);
             if (next1.block >= 0)
             {
                 block[next1.block].v.X = next1.v.X;
@@ -2174,7 +2174,7 @@ namespace Blockhead
                     // Starts at row 1, so the open claw row never counts as free space.
                     for (int gy = 1; gy < tiles_y; gy++)
                     {
-                        for (int gx = 0; gx < 8; gx++)
+                        for (int gx = 0; gx < tiles_x; gx++)
                         {
                             if (grid[gy, gx] == '.')
                             {
@@ -4103,7 +4103,7 @@ namespace Blockhead
                     {
                         block_temp = block_temp.Insert(0, "0");
                     }
-                    float counter_opacity2 = (float)(counter_opacity / 255);
+                    float counter_opacity2 = counter_opacity / 255;
                     if (goal_blocks >= tiles_y)
                     {
                         if (block_temp.Substring(1, 1) == "1")
@@ -4217,7 +4217,7 @@ namespace Blockhead
                         {
                             timer_temp = timer_temp.Insert(0, "0");
                         }
-                        float timer_opacity2 = (float)(timer_opacity / 255);
+                        float timer_opacity2 = timer_opacity / 255;
                         if (timer.time >= 100)
                         {
                             if (timer_temp.Substring(0, 1) == "1")
