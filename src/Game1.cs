@@ -40,7 +40,7 @@ namespace Blockhead
         public const int tiles_y = 10;
         /// <summary>
         /// Size of the block pool: board blocks, the three queued blocks and the block in the claw
-        /// all take slots from it. Timer_Control also uses it as the 60 seconds in a minute.
+        /// all take slots from it.
         /// </summary>
         public const int max_blocks = 60;
         /// <summary>
@@ -88,8 +88,7 @@ namespace Blockhead
         const int INSTRUCT2 = 5;
         const int CREDITS = 6;
         /// <summary>
-        /// Size of the particle effect pool. The value 20 is also reused as a sprite size for the
-        /// chart and conveyor strips in Draw.
+        /// Size of the particle effect pool.
         /// </summary>
         public const int Max_Effects = 20;
 
@@ -491,11 +490,10 @@ namespace Blockhead
                     {
                         option_difficulty = 1;
                     }
-                    // Difficulty is clamped to 1..10. The upper bound is written as tiles_y, which
-                    // happens to be 10.
-                    if (option_difficulty > tiles_y)
+                    // Difficulty is clamped to 1..10.
+                    if (option_difficulty > 10)
                     {
-                        option_difficulty = tiles_y;
+                        option_difficulty = 10;
                     }
                     option_difficulty_next = option_difficulty;
 
@@ -594,7 +592,7 @@ namespace Blockhead
             grabber.wantmove = NONE;
             grabber.dir = NONE;
             // The game opens on the splash screen. Fade_Control moves it to MENU after the first
-            // fade and a wait of max_blocks frames.
+            // fade and a wait of 60 frames.
             GameState = INTRO;
             transition = NONE;
             Game_Active = false;
@@ -1052,7 +1050,7 @@ namespace Blockhead
 
             conveyor.frame = 0;
             // The conveyor starts 20 pixels right of the board: 40 + 320 + 20 = 380.
-            conveyor.v1.X = puzzle_x + puzzle_width + Max_Effects;
+            conveyor.v1.X = puzzle_x + puzzle_width + 20;
             conveyor.v2.X = conveyor.v1.X + (tilesize_x + 26); //26 is a weird number :(
             conveyor.v3.X = conveyor.v1.X + (tilesize_x + 24); //But it makes it work out right trust me
             conveyor.v1.Y = puzzle_y + tilesize_x - 4;
@@ -1171,7 +1169,7 @@ namespace Blockhead
             {
                 if (block[i2].goal_block == 1)
                 {
-                    timer.time += tiles_y;
+                    timer.time += 10;
                 }
             }
 
@@ -1977,9 +1975,9 @@ namespace Blockhead
                         {
                             // Q picks a random face frame about one frame in ten, and cycles its
                             // rainbow overlay through 24 frames, one step every glowdelay updates.
-                            if(rnd.Next(tiles_y) == 0)
+                            if(rnd.Next(10) == 0)
                             {
-                                block[i].frame = rnd.Next(0, (tiles_y - 4));
+                                block[i].frame = rnd.Next(0, 6);
                             }
                             
                             block[i].glowcount++;
@@ -2040,9 +2038,9 @@ namespace Blockhead
                             // A dying plain block jumps to frame 10 and plays 10 to 13. On the
                             // last frame the slot is released, and grid and num are cleared so
                             // blocks above fall in.
-                            if (block[i].frame < tiles_y)
+                            if (block[i].frame < 10)
                             {
-                                block[i].frame = tiles_y;
+                                block[i].frame = 10;
                             }
                             else if (block[i].frame < 13)
                             {
@@ -2131,7 +2129,7 @@ namespace Blockhead
             {
                 if (timer.last > current_time.Seconds)
                 {
-                    timer.last -= max_blocks;
+                    timer.last -= 60;
                 }
                 timer.time -= (current_time.Seconds - timer.last);
                 timer.last = current_time.Seconds;
@@ -3120,7 +3118,7 @@ namespace Blockhead
                     {
                         // The difficulty setting cycles 1..10 and wraps back to 1.
                         option_difficulty_next++;
-                        if (option_difficulty_next > tiles_y)
+                        if (option_difficulty_next > 10)
                         {
                             option_difficulty_next = 1;
                         }
@@ -3402,7 +3400,7 @@ namespace Blockhead
 
         private void particle_smoke(int x, int y)
         {
-            particle_effect[free_particle()].create(particle_smoke_sprite, Max_Effects, x - particle_smoke_sprite.Width/2, y - particle_smoke_sprite.Height/2, screen_width, screen_height, 90, 150, .4, 0.7, 0.0, 48, -0.15, 0.0);
+            particle_effect[free_particle()].create(particle_smoke_sprite, 20, x - particle_smoke_sprite.Width/2, y - particle_smoke_sprite.Height/2, screen_width, screen_height, 90, 150, .4, 0.7, 0.0, 48, -0.15, 0.0);
         }
 
         private void title_screen_bg()
@@ -3454,7 +3452,7 @@ namespace Blockhead
                         if (GameState == INTRO)
                         {
                             // The intro holds for 60 frames, then fades out to the menu.
-                            wait.init(max_blocks);
+                            wait.init(60);
                             transition = MENU;
                             fader.reset();
                             fadeout();
@@ -3760,8 +3758,8 @@ namespace Blockhead
                     }
                     spriteBatch.Draw(chart_sprite, chart.v, Color.White);
                     Rectangle source_rectangle = new Rectangle();
-                    source_rectangle.Width = Max_Effects;
-                    source_rectangle.Height = Max_Effects;
+                    source_rectangle.Width = 20;
+                    source_rectangle.Height = 20;
 
                     Vector2 v = new Vector2();
                     v.X = chart.v0.X;
@@ -3822,14 +3820,14 @@ namespace Blockhead
                     Vector2 v_blocks = new Vector2();
 
                     //Advance through the grid
-                    int i = R;
+                    int i = 0;
                     v_blocks.X = puzzle_x;
                     v_blocks.Y = puzzle_y;
                     int ix;
                     int iy;
-                    for (iy = R; iy < tiles_y; iy++)
+                    for (iy = 0; iy < tiles_y; iy++)
                     {
-                        for (ix = R; ix < tiles_x; ix++)
+                        for (ix = 0; ix < tiles_x; ix++)
                         {
                             //Draw walls
                             if (grid[iy, ix] == 'W')
@@ -3838,7 +3836,7 @@ namespace Blockhead
                                 source_rectangle.Height = tilesize_y;
                                 // i flips every cell and again every row, so wall tiles alternate
                                 // between two sprites in a checker pattern.
-                                if (i == R)
+                                if (i == 0)
                                 {
                                     source_rectangle.X = 1;
                                     source_rectangle.Y = 1;
@@ -3857,7 +3855,7 @@ namespace Blockhead
                             i++;
                             if (i >= 2)
                             {
-                                i = R;
+                                i = 0;
                             }
                         }
                         //Advance down
@@ -3866,7 +3864,7 @@ namespace Blockhead
                         i++;
                         if (i >= 2)
                         {
-                            i = R;
+                            i = 0;
                         }
                     }
 
@@ -3874,16 +3872,16 @@ namespace Blockhead
                     source_rectangle.X = 1;
                     source_rectangle.Y = 1 + (conveyor.frame * 21);
                     source_rectangle.Width = tilesize_x + 26;
-                    source_rectangle.Height = Max_Effects;
+                    source_rectangle.Height = 20;
                     spriteBatch.Draw(conveyor_sprite, conveyor.v1, source_rectangle, Color.White);
 
                     v.X = conveyor.v2.X;
                     v.Y = conveyor.v1.Y;
                     // The repeating conveyor segment is tiled from v2 to the right screen edge.
-                    source_rectangle.X = (tilesize_x + (tilesize_x / 20) + 26);
+                    source_rectangle.X = (tilesize_x + 2 + 26);
                     source_rectangle.Y = 1 + (conveyor.frame * 21);
                     source_rectangle.Width = tilesize_x + 24;
-                    source_rectangle.Height = Max_Effects;
+                    source_rectangle.Height = 20;
                     while (v.X < screen_width)
                     {
                         spriteBatch.Draw(conveyor_sprite, v, source_rectangle, Color.White);
@@ -3894,7 +3892,7 @@ namespace Blockhead
                     if (grabber.block >= 0)
                     {
                         v.X = grabber.v.X;
-                        v.Y = grabber.v.Y + (tilesize_y + (tilesize_y / 5));
+                        v.Y = grabber.v.Y + (tilesize_y + 8);
                         source_rectangle.X = 1 + (53 * lightning.frame);
                         source_rectangle.Y = 1;
                         source_rectangle.Width = 52;
@@ -3905,7 +3903,7 @@ namespace Blockhead
                     //Blocks
                     source_rectangle.Width = tilesize_y;
                     source_rectangle.Height = tilesize_y;
-                    for (i = R; i < max_blocks; i++)
+                    for (i = 0; i < max_blocks; i++)
                     {
                         if (block[i].status == 1)
                         {
@@ -3918,7 +3916,7 @@ namespace Blockhead
                             {
                                 //Quack block, replace with colored blocks
                                 source_rectangle.X = tilesize_x * block[i].colorframe;
-                                source_rectangle.Y = R;
+                                source_rectangle.Y = 0;
                                 spriteBatch.Draw(rainbow_sprite, block[i].v, source_rectangle, Color.White);
 
                                 //Base
@@ -3929,17 +3927,17 @@ namespace Blockhead
                             else
                             {
                                 //Base
-                                source_rectangle.X = R;
+                                source_rectangle.X = 0;
                                 // Row 8 (320 pixels) of the block sheet holds the K block's
                                 // pulsing base, drawn under the K sprite itself.
-                                source_rectangle.Y = tilesize_y * Q; //320
+                                source_rectangle.Y = 320;
                                 float pulse_opacity = (float)(pulse_fade / 255);
                                 if (block[i].color == K && block[i].change != -1)
                                 {
                                     spriteBatch.Draw(block_sprite, block[i].v, source_rectangle, Color.White * pulse_opacity);
                                 }
 
-                                source_rectangle.X = R;
+                                source_rectangle.X = 0;
                                 source_rectangle.Y = tilesize_y * block[i].color;
                                 source_rectangle.X += tilesize_x * block[i].frame;
                                 spriteBatch.Draw(block_sprite, block[i].v, source_rectangle, Color.White);
@@ -4088,7 +4086,7 @@ namespace Blockhead
                     Vector2 v_counter = block_counter.v;
                     // Below 10 the counter shows one digit, shifted half a digit width right to
                     // stay centred.
-                    if (goal_blocks < tiles_y)
+                    if (goal_blocks < 10)
                     {
                         v_counter.X += counter_0_sprite.Width / 2;
                     }
@@ -4104,7 +4102,7 @@ namespace Blockhead
                         block_temp = block_temp.Insert(0, "0");
                     }
                     float counter_opacity2 = counter_opacity / 255;
-                    if (goal_blocks >= tiles_y)
+                    if (goal_blocks >= 10)
                     {
                         if (block_temp.Substring(1, 1) == "1")
                         {
@@ -4196,7 +4194,7 @@ namespace Blockhead
                     {
                         // The timer is shifted left as it gains digits, so 1, 2 or 3 digits stay
                         // centred.
-                        if (timer.time < tiles_y)
+                        if (timer.time < 10)
                         {
                             timer.v.X = Convert.ToSingle((screen_width / 2) - (timer_0_sprite.Width * 2.5));
                         }
@@ -4257,7 +4255,7 @@ namespace Blockhead
                                 spriteBatch.Draw(timer_9_sprite, timer.v, Color.White * timer_opacity2);
                             }
                         }
-                        if (timer.time >= tiles_y)
+                        if (timer.time >= 10)
                         {
                             Vector2 v2;
                             v2 = timer.v;
@@ -4358,16 +4356,16 @@ namespace Blockhead
                     {
                         // While the win banner shows, fireworks launch at random, about 2 frames
                         // in 20.
-                        if (rnd.Next(0, Max_Effects) <= 1)
+                        if (rnd.Next(0, 20) <= 1)
                         {
                             particle_firework(rnd.Next(R, K), rnd.Next(0, screen_width), rnd.Next(0, screen_height));
                             sound_p = true;
                         }
-                        youwin_bounce.bounce(spriteBatch, youwin_sprite, screen_width / 2, screen_height / 2, Max_Effects, 4, 5);
+                        youwin_bounce.bounce(spriteBatch, youwin_sprite, screen_width / 2, screen_height / 2, 20, 4, 5);
                     }
                     else if (game_lost)
                     {
-                        youlose_bounce.bounce(spriteBatch, youlose_sprite, screen_width / 2, screen_height / 2, Max_Effects, 4, 5);
+                        youlose_bounce.bounce(spriteBatch, youlose_sprite, screen_width / 2, screen_height / 2, 20, 4, 5);
                     }
                 }
                 else if (GameState == MENU)
@@ -4398,11 +4396,11 @@ namespace Blockhead
                     {
                         if (menu_resume_expander.expand_activated == true)
                         {
-                            menu_resume_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), 1.3, tiles_y, 255);
+                            menu_resume_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), 1.3, 10, 255);
                         }
                         else if (menu_resume_expander.deflate_activated == true)
                         {
-                            menu_resume_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), tiles_y, 255);
+                            menu_resume_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), 10, 255);
                         }
                         else
                         {
@@ -4411,11 +4409,11 @@ namespace Blockhead
                     }
                     if (menu_new_expander.expand_activated == true)
                     {
-                        menu_new_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), 1.3, tiles_y, 255);
+                        menu_new_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), 1.3, 10, 255);
                     }
                     else if (menu_new_expander.deflate_activated == true)
                     {
-                        menu_new_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), tiles_y, 255);
+                        menu_new_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), 10, 255);
                     }
                     else
                     {
@@ -4423,11 +4421,11 @@ namespace Blockhead
                     }
                     if (menu_instruct_expander.expand_activated == true)
                     {
-                        menu_instruct_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), 1.3, tiles_y, 255);
+                        menu_instruct_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), 1.3, 10, 255);
                     }
                     else if (menu_instruct_expander.deflate_activated == true)
                     {
-                        menu_instruct_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), tiles_y, 255);
+                        menu_instruct_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), 10, 255);
                     }
                     else
                     {
@@ -4435,11 +4433,11 @@ namespace Blockhead
                     }
                     if (menu_exit_expander.expand_activated == true)
                     {
-                        menu_exit_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), 1.3, tiles_y, 255);
+                        menu_exit_expander.expand(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), 1.3, 10, 255);
                     }
                     else if (menu_exit_expander.deflate_activated == true)
                     {
-                        menu_exit_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), tiles_y, 255);
+                        menu_exit_expander.deflate(spriteBatch, (screen_width / 2), Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), 10, 255);
                     }
                     else
                     {
@@ -4447,11 +4445,11 @@ namespace Blockhead
                     }
                     if (menu_credits_expander.expand_activated == true)
                     {
-                        menu_credits_expander.expand(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), 1.3, tiles_y, 255);
+                        menu_credits_expander.expand(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), 1.3, 10, 255);
                     }
                     else if (menu_credits_expander.deflate_activated == true)
                     {
-                        menu_credits_expander.deflate(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), tiles_y, 255);
+                        menu_credits_expander.deflate(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), 10, 255);
                     }
                     else
                     {
@@ -4459,7 +4457,7 @@ namespace Blockhead
                     }
                                         
                     spriteBatch.Draw(ng_sprite, ng.v, Color.White);
-                    blockhead_bounce.bounce(spriteBatch, blockhead_logo_sprite, screen_width / 2, 50, Max_Effects, 4, 4);
+                    blockhead_bounce.bounce(spriteBatch, blockhead_logo_sprite, screen_width / 2, 50, 20, 4, 4);
                 }
                 else if (GameState == INSTRUCT1 || GameState == INSTRUCT2)
                 {
