@@ -1754,123 +1754,121 @@ namespace Blockhead
         /// </summary>
         private void Destroy_Blocks()
         {
-            // The first index of grid and num is the row, so despite their names gx walks rows and
-            // gy walks columns here.
-            for (int gx = 1; gx < tiles_x + 1; gx++)
+            for (int gy = 1; gy < (tiles_y - 1); gy++)
             {
-                for (int gy = 1; gy < (tiles_x - 1); gy++)
+                for (int gx = 1; gx < (tiles_x - 1); gx++)
                 {
                     //Checks for horizontal matches
-                    if (num[gx, gy] >= 0 
-                        && num[gx, gy - 1] >= 0 
-                        && num[gx, gy + 1] >= 0 
-                        && iscolor(grid[gx, gy]) 
-                        && grid[gx, gy - 1] == grid[gx, gy] 
-                        && grid[gx, gy + 1] == grid[gx, gy] 
-                        && block[num[gx, gy - 1]].dir == NONE  //Box next to a block is still falling. Prevents blocks from instantly flashing when dropped next to a match
-                        && block[num[gx, gy]].dir == NONE 
-                        && block[num[gx, gy + 1]].dir == NONE 
-                        && block[num[gx, gy - 1]].change == NONE 
-                        && block[num[gx, gy]].change == NONE 
-                        && block[num[gx, gy + 1]].change == NONE)
+                    if (num[gy, gx] >= 0 
+                        && num[gy, gx - 1] >= 0 
+                        && num[gy, gx + 1] >= 0 
+                        && iscolor(grid[gy, gx]) 
+                        && grid[gy, gx - 1] == grid[gy, gx] 
+                        && grid[gy, gx + 1] == grid[gy, gx] 
+                        && block[num[gy, gx - 1]].dir == NONE  //Box next to a block is still falling. Prevents blocks from instantly flashing when dropped next to a match
+                        && block[num[gy, gx]].dir == NONE 
+                        && block[num[gy, gx + 1]].dir == NONE 
+                        && block[num[gy, gx - 1]].change == NONE 
+                        && block[num[gy, gx]].change == NONE 
+                        && block[num[gy, gx + 1]].change == NONE)
                     {
                         // -2 marks a block to be destroyed and also lets the chain pass below
                         // spread the destruction to touching blocks of the same colour.
-                        block[num[gx, gy - 1]].change = -2;
-                        block[num[gx, gy]].change = -2;
-                        block[num[gx, gy + 1]].change = -2;
+                        block[num[gy, gx - 1]].change = -2;
+                        block[num[gy, gx]].change = -2;
+                        block[num[gy, gx + 1]].change = -2;
                         sound_destroy = true;
                         // Flashes the screen in the colour of the matched blocks.
-                        color_flasher(block[num[gx, gy]]);
+                        color_flasher(block[num[gy, gx]]);
                     }
 
                     //Checks for vertical matches
-                    if (num[gx, gy] >= 0
-                        && num[gx - 1, gy] >= 0
-                        && num[gx + 1, gy] >= 0
-                        && iscolor(grid[gx, gy])
-                        && grid[gx - 1, gy] == grid[gx, gy]
-                        && grid[gx + 1, gy] == grid[gx, gy]
-                        && block[num[gx - 1, gy]].dir == NONE   //Box next to a block is still falling. Prevents blocks from instantly flashing when dropped next to a match
-                        && block[num[gx, gy]].dir == NONE
-                        && block[num[gx + 1, gy]].dir == NONE
-                        && block[num[gx - 1, gy]].change == NONE 
-                        && block[num[gx, gy]].change == NONE 
-                        && block[num[gx + 1, gy]].change == NONE)
+                    if (num[gy, gx] >= 0
+                        && num[gy - 1, gx] >= 0
+                        && num[gy + 1, gx] >= 0
+                        && iscolor(grid[gy, gx])
+                        && grid[gy - 1, gx] == grid[gy, gx]
+                        && grid[gy + 1, gx] == grid[gy, gx]
+                        && block[num[gy - 1, gx]].dir == NONE   //Box next to a block is still falling. Prevents blocks from instantly flashing when dropped next to a match
+                        && block[num[gy, gx]].dir == NONE
+                        && block[num[gy + 1, gx]].dir == NONE
+                        && block[num[gy - 1, gx]].change == NONE 
+                        && block[num[gy, gx]].change == NONE 
+                        && block[num[gy + 1, gx]].change == NONE)
                     {
-                        block[num[gx - 1, gy]].change = -2;
-                        block[num[gx, gy]].change = -2;
-                        block[num[gx + 1, gy]].change = -2;
+                        block[num[gy - 1, gx]].change = -2;
+                        block[num[gy, gx]].change = -2;
+                        block[num[gy + 1, gx]].change = -2;
                         sound_destroy = true;
-                        color_flasher(block[num[gx, gy]]);
+                        color_flasher(block[num[gy, gx]]);
                     }
 
                     //Black blocks and other
-                    if (num[gx, gy] >= 0)
+                    if (num[gy, gx] >= 0)
                     {
                         // A settled K block marks itself and every settled neighbour as dying
                         // (-1), whatever their colour. Neighbours already changing colour (change
                         // above 0) are spared.
-                        if (grid[gx, gy] == 'K' && block[num[gx, gy]].dir == NONE && block[num[gx, gy]].change == NONE)
+                        if (grid[gy, gx] == 'K' && block[num[gy, gx]].dir == NONE && block[num[gy, gx]].change == NONE)
                         {
-                            block[num[gx, gy]].change = -1;
-                            particle_smoke((Convert.ToInt16(block[num[gx, gy]].v.X + (tilesize_x / 2))), (Convert.ToInt16(block[num[gx, gy]].v.Y + (tilesize_y / 2))));
-                            if (num[gx, gy - 1] > -1)
+                            block[num[gy, gx]].change = -1;
+                            particle_smoke((Convert.ToInt16(block[num[gy, gx]].v.X + (tilesize_x / 2))), (Convert.ToInt16(block[num[gy, gx]].v.Y + (tilesize_y / 2))));
+                            if (num[gy, gx - 1] > -1)
                             {
-                                if (block[num[gx, gy - 1]].dir == NONE && block[num[gx, gy - 1]].change <= NONE)
+                                if (block[num[gy, gx - 1]].dir == NONE && block[num[gy, gx - 1]].change <= NONE)
                                 {
-                                    block[num[gx, gy - 1]].change = -1;
+                                    block[num[gy, gx - 1]].change = -1;
                                 }
                             }
 
-                            if (num[gx, gy + 1] >= 0)
+                            if (num[gy, gx + 1] >= 0)
                             {
-                                if (block[num[gx, gy + 1]].dir == NONE && block[num[gx, gy + 1]].change <= NONE)
+                                if (block[num[gy, gx + 1]].dir == NONE && block[num[gy, gx + 1]].change <= NONE)
                                 {
-                                    block[num[gx, gy + 1]].change = -1;
+                                    block[num[gy, gx + 1]].change = -1;
                                 }
                             }
 
-                            if (num[gx + 1, gy] >= 0)
+                            if (num[gy + 1, gx] >= 0)
                             {
-                                if (block[num[gx + 1, gy]].dir == NONE && block[num[gx + 1, gy]].change <= NONE)
+                                if (block[num[gy + 1, gx]].dir == NONE && block[num[gy + 1, gx]].change <= NONE)
                                 {
-                                    block[num[gx + 1, gy]].change = -1;
+                                    block[num[gy + 1, gx]].change = -1;
                                 }
                             }
 
-                            if (num[gx - 1, gy] >= 0)
+                            if (num[gy - 1, gx] >= 0)
                             {
-                                if (block[num[gx - 1, gy]].dir == NONE && block[num[gx - 1, gy]].change <= NONE)
+                                if (block[num[gy - 1, gx]].dir == NONE && block[num[gy - 1, gx]].change <= NONE)
                                 {
-                                    block[num[gx - 1, gy]].change = -1;
+                                    block[num[gy - 1, gx]].change = -1;
                                 }
                             }
                             sound_destroy = true;
                         }
 
                         //The Quack block
-                        if (grid[gx, gy] == 'Q' && block[num[gx, gy]].dir == NONE && block[num[gx, gy]].change == NONE)
+                        if (grid[gy, gx] == 'Q' && block[num[gy, gx]].dir == NONE && block[num[gy, gx]].change == NONE)
                         {
                             // Q recolours itself and the blocks left, right and below to random
                             // values 0 through 6, so M can result. It is a block no longer, and
                             // changecolor also rewrites its grid letter.
-                            block[num[gx, gy]].color = changecolor(gx, gy, rnd.Next(R, K));
-                            if (isblock(grid[gx, gy - 1]))
+                            block[num[gy, gx]].color = changecolor(gy, gx, rnd.Next(R, K));
+                            if (isblock(grid[gy, gx - 1]))
                             {
-                                changecolor(gx, gy - 1, rnd.Next(R, K));
+                                changecolor(gy, gx - 1, rnd.Next(R, K));
                             }
-                            if (isblock(grid[gx, gy + 1]))
+                            if (isblock(grid[gy, gx + 1]))
                             {
-                                changecolor(gx, gy + 1, rnd.Next(R, K));
+                                changecolor(gy, gx + 1, rnd.Next(R, K));
                             }
-                            if (isblock(grid[gx + 1, gy]))
+                            if (isblock(grid[gy + 1, gx]))
                             {
-                                changecolor(gx + 1, gy, rnd.Next(R, K));
+                                changecolor(gy + 1, gx, rnd.Next(R, K));
                             }
                             //Bouncy bubbles
-                            particle_effect[free_particle()].create(color2sprite(block[num[gx, gy]].color), 150, (Convert.ToInt16(block[num[gx, gy]].v.X + (tilesize_x / 2))), (Convert.ToInt16(block[num[gx, gy]].v.Y + (tilesize_y / 2))), screen_width, screen_height, 0, 360, 4, 3, -0.01, 255, -1, 0);
-                            particle_effect[free_particle()].create(particle_white, 75, (Convert.ToInt16(block[num[gx, gy]].v.X + (tilesize_x / 2))), (Convert.ToInt16(block[num[gx, gy]].v.Y + (tilesize_y / 2))), screen_width, screen_height, 0, 360, 3, 3, -0.01, 255, -1, 0);
+                            particle_effect[free_particle()].create(color2sprite(block[num[gy, gx]].color), 150, (Convert.ToInt16(block[num[gy, gx]].v.X + (tilesize_x / 2))), (Convert.ToInt16(block[num[gy, gx]].v.Y + (tilesize_y / 2))), screen_width, screen_height, 0, 360, 4, 3, -0.01, 255, -1, 0);
+                            particle_effect[free_particle()].create(particle_white, 75, (Convert.ToInt16(block[num[gy, gx]].v.X + (tilesize_x / 2))), (Convert.ToInt16(block[num[gy, gx]].v.Y + (tilesize_y / 2))), screen_width, screen_height, 0, 360, 3, 3, -0.01, 255, -1, 0);
                         }
 
                         
@@ -1891,30 +1889,30 @@ namespace Blockhead
             while(want_retry == 1)
             {
                 want_retry = 0;
-                for (int ix = 1; ix < tiles_x + 1; ix++)
+                for (int iy = 1; iy < (tiles_y - 1); iy++)
                 {
-                    for (int iy = 1; iy < (tiles_x - 1); iy++)
+                    for (int ix = 1; ix < (tiles_x - 1); ix++)
                     {
-                        if (num[ix, iy] >= 0 && block[num[ix, iy]].change == -2)
+                        if (num[iy, ix] >= 0 && block[num[iy, ix]].change == -2)
                         {
                             want_retry = 1;
-                            block[num[ix, iy]].change = -1;
-                            block[num[ix, iy]].destroy_checked = true;
-                            if (num[ix, iy - 1] >= 0 && block[num[ix, iy - 1]].color == block[num[ix, iy]].color && block[num[ix, iy - 1]].change <= NONE && block[num[ix, iy - 1]].change >= -1 && block[num[ix, iy - 1]].dir == NONE && block[num[ix, iy - 1]].destroy_checked == false)
+                            block[num[iy, ix]].change = -1;
+                            block[num[iy, ix]].destroy_checked = true;
+                            if (num[iy, ix - 1] >= 0 && block[num[iy, ix - 1]].color == block[num[iy, ix]].color && block[num[iy, ix - 1]].change <= NONE && block[num[iy, ix - 1]].change >= -1 && block[num[iy, ix - 1]].dir == NONE && block[num[iy, ix - 1]].destroy_checked == false)
                             {
-                                block[num[ix, iy - 1]].change = -2;
+                                block[num[iy, ix - 1]].change = -2;
                             }
-                            if (num[ix, iy + 1] >= 0 && block[num[ix, iy + 1]].color == block[num[ix, iy]].color && block[num[ix, iy + 1]].change <= NONE && block[num[ix, iy + 1]].change >= -1 && block[num[ix, iy + 1]].dir == NONE && block[num[ix, iy + 1]].destroy_checked == false)
+                            if (num[iy, ix + 1] >= 0 && block[num[iy, ix + 1]].color == block[num[iy, ix]].color && block[num[iy, ix + 1]].change <= NONE && block[num[iy, ix + 1]].change >= -1 && block[num[iy, ix + 1]].dir == NONE && block[num[iy, ix + 1]].destroy_checked == false)
                             {
-                                block[num[ix, iy + 1]].change = -2;
+                                block[num[iy, ix + 1]].change = -2;
                             }
-                            if (num[ix - 1, iy] >= 0 && block[num[ix - 1, iy]].color == block[num[ix, iy]].color && block[num[ix - 1, iy]].change <= NONE && block[num[ix - 1, iy]].change >= -1 && block[num[ix - 1, iy]].dir == NONE && block[num[ix - 1, iy]].destroy_checked == false)
+                            if (num[iy - 1, ix] >= 0 && block[num[iy - 1, ix]].color == block[num[iy, ix]].color && block[num[iy - 1, ix]].change <= NONE && block[num[iy - 1, ix]].change >= -1 && block[num[iy - 1, ix]].dir == NONE && block[num[iy - 1, ix]].destroy_checked == false)
                             {
-                                block[num[ix - 1, iy]].change = -2;
+                                block[num[iy - 1, ix]].change = -2;
                             }
-                            if (num[ix + 1, iy] >= 0 && block[num[ix + 1, iy]].color == block[num[ix, iy]].color && block[num[ix + 1, iy]].change <= NONE && block[num[ix + 1, iy]].change >= -1 && block[num[ix + 1, iy]].dir == NONE && block[num[ix + 1, iy]].destroy_checked == false)
+                            if (num[iy + 1, ix] >= 0 && block[num[iy + 1, ix]].color == block[num[iy, ix]].color && block[num[iy + 1, ix]].change <= NONE && block[num[iy + 1, ix]].change >= -1 && block[num[iy + 1, ix]].dir == NONE && block[num[iy + 1, ix]].destroy_checked == false)
                             {
-                                block[num[ix + 1, iy]].change = -2;
+                                block[num[iy + 1, ix]].change = -2;
                             }
                         }
                     }
