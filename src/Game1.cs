@@ -899,7 +899,7 @@ namespace Blockhead
 
             int gx;
             int gy;
-            int new_temp;
+            int new_index;
             for (gy = 0; gy < tiles_y; gy++)
             {
                 for (gx = 0; gx < tiles_x; gx++)
@@ -926,22 +926,22 @@ namespace Blockhead
                     {
                         // A starting block may roll a special colour. K, M and Q are replaced with
                         // a plain colour below, so the board starts with plain goal blocks only.
-                        new_temp = newblock(Z);
-                        if (new_temp >= 0)
+                        new_index = newblock(Z);
+                        if (new_index >= 0)
                         {
                             grid[gy, gx] = 'Z';
-                            block[new_temp].gx = gx;
-                            block[new_temp].gy = gy;
-                            block[new_temp].v.X = puzzle_x + (block[new_temp].gx * tilesize_x);
-                            block[new_temp].v.Y = puzzle_y + (block[new_temp].gy * tilesize_y);
-                            if (block[new_temp].color == M || block[new_temp].color == K || block[new_temp].color == Q)
+                            block[new_index].gx = gx;
+                            block[new_index].gy = gy;
+                            block[new_index].v.X = puzzle_x + (block[new_index].gx * tilesize_x);
+                            block[new_index].v.Y = puzzle_y + (block[new_index].gy * tilesize_y);
+                            if (block[new_index].color == M || block[new_index].color == K || block[new_index].color == Q)
                             {
-                                block[new_temp].color = rnd.Next(R, P + 1);
+                                block[new_index].color = rnd.Next(R, P + 1);
                             }
-                            num[gy, gx] = new_temp;
+                            num[gy, gx] = new_index;
                             // Every starting block is a goal block. Clearing all of them is the
                             // win condition in Check_Win.
-                            block[new_temp].goal_block = 1;
+                            block[new_index].goal_block = 1;
                             goal_blocks++;
                         }
                         else
@@ -956,55 +956,55 @@ namespace Blockhead
 
             //Recolor starting blocks that would immediately match 3 in a row.
             int check_pass = 1;
-            int c;
-            int temp1;
+            int row;
+            int index;
 
             while (check_pass == 1)
             {
                 check_pass = 0;
 
-                for (c = 1; c < (tiles_x + 1); c++)
+                for (row = 1; row < (tiles_y - 1); row++)
                 {
-                    for (int r = 1; r < tiles_x - 1; r++)
+                    for (int column = 1; column < tiles_x - 1; column++)
                     {
-                        temp1 = num[c, r];
+                        index = num[row, column];
 
-                        if ((grid[c, r] == 'Z') && temp1 >= 0)
+                        if ((grid[row, column] == 'Z') && index >= 0)
                         {
                             // This case is taken only when all four neighbours are blocks. The
                             // block is rerolled until it differs from both its left and its upper
                             // neighbour.
-                            if ((num[c, r - 1] >= 0) && (num[c, r + 1] >= 0) && (num[c - 1, r] >= 0) && (num[c + 1, r] >= 0))
+                            if ((num[row, column - 1] >= 0) && (num[row, column + 1] >= 0) && (num[row - 1, column] >= 0) && (num[row + 1, column] >= 0))
                             {
-                                if ((block[num[c, r - 1]].color == block[temp1].color && block[num[c, r + 1]].color == block[temp1].color)
-                                    || (block[num[c - 1, r]].color == block[temp1].color && block[num[c + 1, r]].color == block[temp1].color))
+                                if ((block[num[row, column - 1]].color == block[index].color && block[num[row, column + 1]].color == block[index].color)
+                                    || (block[num[row - 1, column]].color == block[index].color && block[num[row + 1, column]].color == block[index].color))
                                 {
                                     check_pass = 1;
-                                    while (block[temp1].color == block[num[c, r - 1]].color || block[temp1].color == block[num[c - 1, r]].color)
+                                    while (block[index].color == block[num[row, column - 1]].color || block[index].color == block[num[row - 1, column]].color)
                                     {
-                                        block[temp1].color = rnd.Next(R, P + 1);
+                                        block[index].color = rnd.Next(R, P + 1);
                                     }
                                 }
                             }
 
                             // A horizontal triple: this block matches both its left and right
                             // neighbours. It is rerolled until it differs from the left one.
-                            if (num[c, r - 1] >= 0 && num[c, r + 1] >= 0 && block[num[c, r - 1]].color == block[temp1].color && block[num[c, r + 1]].color == block[temp1].color)
+                            if (num[row, column - 1] >= 0 && num[row, column + 1] >= 0 && block[num[row, column - 1]].color == block[index].color && block[num[row, column + 1]].color == block[index].color)
                             {
                                 check_pass = 1;
-                                while (block[temp1].color == block[num[c, r - 1]].color)
+                                while (block[index].color == block[num[row, column - 1]].color)
                                 {
-                                    block[temp1].color = rnd.Next(R, P + 1);
+                                    block[index].color = rnd.Next(R, P + 1);
                                 }
                             }
                             // A vertical triple: this block matches the blocks above and below. It
                             // is rerolled until it differs from the one above.
-                            if (num[c - 1, r] >= 0 && num[c + 1, r] >= 0 && block[num[c - 1, r]].color == block[temp1].color && block[num[c + 1, r]].color == block[temp1].color)
+                            if (num[row - 1, column] >= 0 && num[row + 1, column] >= 0 && block[num[row - 1, column]].color == block[index].color && block[num[row + 1, column]].color == block[index].color)
                             {
                                 check_pass = 1;
-                                while (block[temp1].color == block[num[c - 1, r]].color)
+                                while (block[index].color == block[num[row - 1, column]].color)
                                 {
-                                    block[temp1].color = rnd.Next(R, P + 1);
+                                    block[index].color = rnd.Next(R, P + 1);
                                 }
                             }
 
@@ -1016,14 +1016,14 @@ namespace Blockhead
             }
 
             //Transfer data back to grid
-            for (c = 1; c < (tiles_y - 1); c++)
+            for (row = 1; row < (tiles_y - 1); row++)
             {
-                for (int r = 1; r < 7; r++)
+                for (int column = 1; column < 7; column++)
                 {
-                    temp1 = num[c, r];
-                    if (temp1 >= 0)
+                    index = num[row, column];
+                    if (index >= 0)
                     {
-                        grid[c, r] = color2char(block[temp1].color);
+                        grid[row, column] = color2char(block[index].color);
                     }
                 }
             }
