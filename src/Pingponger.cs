@@ -12,7 +12,7 @@ namespace Blockhead
         public double offset;
         public int dir = 1;
 
-        public void pingpongchingchong(SpriteBatch spriteBatch, Texture2D texture, double speed, Rectangle box, SpriteFont font)
+        public void pingpong(SpriteBatch spriteBatch, Texture2D texture, double speed, Rectangle box, SpriteFont font)
         {
             offset += speed * dir;
             if (offset >= -box.X)
