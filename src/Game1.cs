@@ -3268,7 +3268,7 @@ namespace Blockhead
             else if (keyboard_current.IsKeyDown(Keys.Left) == false && key_left == true)
             {
                 key_left = false;
-                // WantMove is cleared only if it still points this way, so releasing left while
+                // wantmove is cleared only if it still points this way, so releasing left while
                 // right is held does not cancel the right move.
                 if (grabber.wantmove == LEFT)
                 {
